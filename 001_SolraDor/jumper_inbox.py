@@ -1,3 +1,3 @@
-# jumper_inbox.py: the script that the setup installs beside Jumper.exe. Nothing calls it yet, so
-# it does nothing and exits.
+# jumper_inbox.py: the script that the setup installs beside Jumper.exe. Nothing here runs it,
+# so it only exits.
 raise SystemExit(0)
