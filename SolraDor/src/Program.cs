@@ -68,7 +68,7 @@ namespace SolraDor {
   /// Returns false outside Bin, and the caller then removes in-process. Otherwise the temp copy,
   /// which does not run from Bin, gets --remove, confirms with the user and removes in-process.
   /// </summary>
-  static bool RelaunchRemoval(){ if(!string.Equals(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),Bin,StringComparison.OrdinalIgnoreCase))return false;string temp=Path.Combine(Path.GetTempPath(),"CyleFenRemove-"+Guid.NewGuid().ToString("N"));SafeDir(temp);string copy=Path.Combine(temp,"JumperSetup.exe");File.Copy(Assembly.GetExecutingAssembly().Location,copy);var p=new ProcessStartInfo(copy,"--remove"){UseShellExecute=false};Process.Start(p);return true;}
+  static bool RelaunchRemoval(){ if(!string.Equals(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),Bin,StringComparison.OrdinalIgnoreCase))return false;string temp=Path.Combine(Path.GetTempPath(),"CyleFenRemove-"+Guid.NewGuid().ToString("N"));SafeDir(temp);string copy=Path.Combine(temp,"JumperSetup.exe");File.Copy(Assembly.GetExecutingAssembly().Location,copy);Process.Start(new ProcessStartInfo(copy,"--remove"){UseShellExecute=false});return true;}
   /// <summary>
   /// A --remove run from Bin only relaunches from temp and exits. The 500 ms pause gives that
   /// launching process time to exit before its file is deleted.
